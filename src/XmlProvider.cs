@@ -43,13 +43,16 @@ namespace Telerik.Wiki.Data
         public IWiki CreateWiki(string name)
         {
             // The new row is detached; nothing is stored until SaveWiki adds it and writes the
-            // file.
-            Telerik.Wiki.Data.PersistanceXml.DsWikis.WikisDataTableRow wiki = this.dataSet.WikisDataTable.NewWikisDataTableRow();
-            wiki.ID = Guid.NewGuid();
-            wiki.Name = name;
-            wiki.Owner = SecurityManager.GetCurrentUserName();
-            wiki.Created = DateTime.Now;
-            return wiki; 
+            // file. NewRow takes its storage from the shared table, so requests take turns.
+            lock (this.dataSet)
+            {
+                Telerik.Wiki.Data.PersistanceXml.DsWikis.WikisDataTableRow wiki = this.dataSet.WikisDataTable.NewWikisDataTableRow();
+                wiki.ID = Guid.NewGuid();
+                wiki.Name = name;
+                wiki.Owner = SecurityManager.GetCurrentUserName();
+                wiki.Created = DateTime.Now;
+                return wiki; 
+            }
         }
 
         /// <summary>
@@ -176,8 +179,11 @@ namespace Telerik.Wiki.Data
             // Find returns null for an id that is not in the table, so deleting a detached or
             // unknown wiki throws here. Delete marks the row and WriteXml writes the file straight
             // away.
-            this.dataSet.WikisDataTable.Rows.Find(new object[1] { wiki.ID }).Delete();
-            this.dataSet.WriteXml(this.dataFile, XmlWriteMode.WriteSchema);
+            lock (this.dataSet)
+            {
+                this.dataSet.WikisDataTable.Rows.Find(new object[1] { wiki.ID }).Delete();
+                this.dataSet.WriteXml(this.dataFile, XmlWriteMode.WriteSchema);
+            }
         }
 
         /// <summary>
@@ -197,22 +203,26 @@ namespace Telerik.Wiki.Data
                 throw new NotSupportedException(string.Format(Res.NotSupportedType, wiki.GetType().Name));
             }
 
-            // An existing id needs no copy because the row passed in is the stored row itself; its
-            // edits are already in the table and only the write below is needed.
-            if (this.dataSet.WikisDataTable.Rows.Contains(new object[1] { wiki.ID }))
+            // Requests share this provider, so one at a time edits the table and writes the file.
+            lock (this.dataSet)
             {
-                Telerik.Wiki.Data.PersistanceXml.DsWikis.WikisDataTableRow row =
-                    (Telerik.Wiki.Data.PersistanceXml.DsWikis.WikisDataTableRow)
-                    this.dataSet.WikisDataTable.Rows.Find(new object[1] { wiki.ID });
-            }
-            else
-            {
-                // A row from CreateWiki belongs to this table but is detached until it is added
-                // here.
-                this.dataSet.WikisDataTable.Rows.Add(wikiRow);
-            }
+                // An existing id needs no copy because the row passed in is the stored row itself; its
+                // edits are already in the table and only the write below is needed.
+                if (this.dataSet.WikisDataTable.Rows.Contains(new object[1] { wiki.ID }))
+                {
+                    Telerik.Wiki.Data.PersistanceXml.DsWikis.WikisDataTableRow row =
+                        (Telerik.Wiki.Data.PersistanceXml.DsWikis.WikisDataTableRow)
+                        this.dataSet.WikisDataTable.Rows.Find(new object[1] { wiki.ID });
+                }
+                else
+                {
+                    // A row from CreateWiki belongs to this table but is detached until it is added
+                    // here.
+                    this.dataSet.WikisDataTable.Rows.Add(wikiRow);
+                }
 
-            this.dataSet.WriteXml(this.dataFile, XmlWriteMode.WriteSchema);
+                this.dataSet.WriteXml(this.dataFile, XmlWriteMode.WriteSchema);
+            }
         }
 
         #endregion

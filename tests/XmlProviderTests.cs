@@ -50,6 +50,11 @@ public class XmlProviderTests
         Assert.Equal("Alpha", loaded.Name);
         Assert.Equal("ann", loaded.Owner);
         Assert.Equal(1, Start().SelectCount());
+
+        // Requests share the provider and save at the same time.
+        HttpContext request = HttpContext.Current;
+        System.Threading.Tasks.Parallel.For(0, 100, i => { HttpContext.Current = request; Save(provider, "w" + i); });
+        Assert.Equal(101, Start().SelectCount());
     }
 
     [Fact]
