@@ -34,7 +34,7 @@ namespace Telerik.Wiki.Data.PersistanceXml
 
             public int Count
             {
-                get { return this.Select().Length; }
+                get { return this.DefaultView.Count; }
             }
 
             public WikisDataTableRow NewWikisDataTableRow()
