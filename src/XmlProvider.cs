@@ -207,17 +207,10 @@ namespace Telerik.Wiki.Data
             lock (this.dataSet)
             {
                 // An existing id needs no copy because the row passed in is the stored row itself; its
-                // edits are already in the table and only the write below is needed.
-                if (this.dataSet.WikisDataTable.Rows.Contains(new object[1] { wiki.ID }))
+                // edits are already in the table and only the write below is needed. A row from
+                // CreateWiki belongs to this table but is detached until it is added here.
+                if (!this.dataSet.WikisDataTable.Rows.Contains(new object[1] { wiki.ID }))
                 {
-                    Telerik.Wiki.Data.PersistanceXml.DsWikis.WikisDataTableRow row =
-                        (Telerik.Wiki.Data.PersistanceXml.DsWikis.WikisDataTableRow)
-                        this.dataSet.WikisDataTable.Rows.Find(new object[1] { wiki.ID });
-                }
-                else
-                {
-                    // A row from CreateWiki belongs to this table but is detached until it is added
-                    // here.
                     this.dataSet.WikisDataTable.Rows.Add(wikiRow);
                 }
 
